@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class Shadow : MonoBehaviour {
+	public static float shift;
+}
