@@ -26,7 +26,7 @@ public static class GoogleIABManager {
 	public static Action<GooglePurchase> consumePurchaseSucceededEvent;
 	public static Action<string> consumePurchaseFailedEvent;
 
-	// forgets every subscriber and the account's purchases, as a new install would
+	// forgets every subscriber, as a new run of the program would
 	public static void reset() {
 		billingSupportedEvent = null;
 		billingNotSupportedEvent = null;
@@ -37,7 +37,6 @@ public static class GoogleIABManager {
 		purchaseFailedEvent = null;
 		consumePurchaseSucceededEvent = null;
 		consumePurchaseFailedEvent = null;
-		GoogleIAB.account.Clear();
 	}
 }
 

@@ -26,10 +26,11 @@ public class StartTests {
 	[Fact]
 	public void startWithServerStoppedUsesCacheAndDefaults() {
 		string data = Play.install();
-		Play.start(data);
+		Context ctx = Play.start(data);
+		Play.frames(() => ctx.modelItems[8].showState == 1);
 		Play.server.stop();
 		try {
-			Context ctx = Play.start(data);
+			ctx = Play.start(data);
 			Assert.Equal(11, ctx.landItems.Length);
 			int apache = Play.index(ctx.modelItems, "heli.apache");
 			Assert.True(Play.frames(() => ctx.modelItems[apache].showState == 1));
