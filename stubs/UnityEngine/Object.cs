@@ -117,10 +117,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public class Behaviour : Component {
-	}
-
-	public class MonoBehaviour : Behaviour {
+	public class MonoBehaviour : Component {
 		internal bool started;
 
 		public void StartCoroutine(IEnumerator routine) {
