@@ -701,8 +701,8 @@ public class Context : MonoBehaviour{
 	public GameItem loadResource(int i, int type) {
 		string respath = "none";
 		
-		if(type == 1) respath = "Model"+i+"/";
-		else if(type == 2) respath = "Landscape"+i+"/";
+		if(type == 1) respath = "Model"+i;
+		else if(type == 2) respath = "Landscape"+i;
 		else {
 			if(debugFlag) Debug.Log("loadResource for "+respath+" type="+type+" - invalid type");
 			return null;
@@ -994,11 +994,12 @@ public class Context : MonoBehaviour{
 
 	private string[] readWebFileLines(string url) {
 		if(debugFlag) Debug.Log("readWebFileLines: "+url);
+		StreamReader sr = null;
 		try {
 			List<string > list = new List<string>();
 			WebClient wc = new WebClient();
 			Stream webStream = wc.OpenRead(url);
-			StreamReader sr = new System.IO.StreamReader(webStream);
+			sr = new System.IO.StreamReader(webStream);
 			string line;
 			while((line = sr.ReadLine()) != null) {
 				if(line.Length > 0) list.Add(line);
@@ -1012,6 +1013,7 @@ public class Context : MonoBehaviour{
 		}
 		catch(Exception ex) {
 			if(debugFlag) Debug.Log("readWebFDileLines error: "+ex.Message);
+			if(sr != null) sr.Close();
 			return null;
 		}
 	}
@@ -1040,8 +1042,7 @@ public class Context : MonoBehaviour{
 	private Texture readResourceImage(string respath) {
 		Texture tex = null;
 		try {
-			Texture2D tex0 = new Texture2D(256, 256, TextureFormat.RGB24, false);
-			tex0 = (Texture2D)Resources.Load(respath);
+			Texture2D tex0 = (Texture2D)Resources.Load(respath);
 			tex = tex0;
 		}
 		catch(System.Exception ) {
@@ -1732,6 +1733,10 @@ public class Context : MonoBehaviour{
 			return strResponse;
 		}
 		catch (Exception ) {
+		}
+		finally {
+			if(objReader != null) objReader.Close();
+			if(objResponse != null) objResponse.Close();
 		}
 		return null;
 	}
