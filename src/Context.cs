@@ -1042,8 +1042,7 @@ public class Context : MonoBehaviour{
 	private Texture readResourceImage(string respath) {
 		Texture tex = null;
 		try {
-			Texture2D tex0 = (Texture2D)Resources.Load(respath);
-			tex = tex0;
+			tex = (Texture2D)Resources.Load(respath);
 		}
 		catch(System.Exception ) {
 			return null;
@@ -1210,7 +1209,7 @@ public class Context : MonoBehaviour{
 
 		DontDestroyOnLoad (gameObject);
 
-// STEP 0: default base and web address
+// default base and web address
 		baseAddress = baseAddress1;
 		try {
 			string[] baseAddr = readWebFileLines(
