@@ -1245,9 +1245,9 @@ public class Context : MonoBehaviour{
 // load planes and land
 		loadContent();
 
-		if(getModelGameItem(curModel).mType == M_HELI) PurchaseMenu.modelTypeStart = 1;
-		if(getModelGameItem(curModel).mType == M_PLANE) PurchaseMenu.modelTypeStart = 2;
-		if(getModelGameItem(curModel).mType == M_BOAT) PurchaseMenu.modelTypeStart = 3;
+		if(getModelGameItem(curModel).mType == M_HELI) PurchaseMenu.modelTypeStart = M_HELI;
+		if(getModelGameItem(curModel).mType == M_PLANE) PurchaseMenu.modelTypeStart = M_PLANE;
+		if(getModelGameItem(curModel).mType == M_BOAT) PurchaseMenu.modelTypeStart = M_BOAT;
 		getProperLandscape();
 		int first_level = 0;
 		first_level = LEVEL_MENU;
@@ -1849,16 +1849,16 @@ public class Context : MonoBehaviour{
 		Debug.Log ("getProperLandscape ga.mType=" + gi.mType);
 		int modelType_wanted = gi.mType;
 		int modelType_wanted1 = modelType_wanted;
-		if (modelType_wanted1 == 1) {
-			if (showItem (landItems, ctx.curLandscape, 1, 2)) {
-				modelType_wanted1 = 2;
+		if (modelType_wanted1 == M_HELI) {
+			if (showItem (landItems, ctx.curLandscape, 1, M_PLANE)) {
+				modelType_wanted1 = M_PLANE;
 				PurchaseMenu.landTypeStart = modelType_wanted1;
 				Debug.Log ("getProperLandscape1 PurchaseMenu.modelType=" + modelType_wanted1);
 				return;
 			}
 		}
-		if (modelType_wanted1 == 2)
-			modelType_wanted1 = 1;
+		if (modelType_wanted1 == M_PLANE)
+			modelType_wanted1 = M_HELI;
 		if (showItem (landItems, ctx.curLandscape, 1, modelType_wanted1)) {
 			PurchaseMenu.landTypeStart = modelType_wanted1;
 			Debug.Log ("getProperLandscape1 PurchaseMenu.modelType=" + modelType_wanted1);
@@ -1870,29 +1870,29 @@ public class Context : MonoBehaviour{
 	}
 
 	public void getProperModel() {
-		int modelType_wanted = 1;
+		int modelType_wanted = M_HELI;
 		GameItem gi_wanted = ctx.getLandGameItem (ctx.curLandscape);
 		if(gi_wanted.landBoatFlag == 0) {
-			modelType_wanted = 2;
+			modelType_wanted = M_PLANE;
 		}
 		if(gi_wanted.landHeliFlag == 1 && gi_wanted.landPlaneFlag == 0 && gi_wanted.landBoatFlag == 0) {
-			modelType_wanted = 1;
+			modelType_wanted = M_HELI;
 		}
-		if(gi_wanted.landBoatFlag == 1)  modelType_wanted = 3;
-		if(gi_wanted.landCarFlag== 1)  modelType_wanted = 4;
+		if(gi_wanted.landBoatFlag == 1)  modelType_wanted = M_BOAT;
+		if(gi_wanted.landCarFlag== 1)  modelType_wanted = M_CAR;
 
 		Debug.Log ("getProperModel modelType=" + modelType_wanted);
 
-		if(modelType_wanted == 1 || modelType_wanted == 3 || modelType_wanted == 4){
+		if(modelType_wanted == M_HELI || modelType_wanted == M_BOAT || modelType_wanted == M_CAR){
 			if (showItem (modelItems, ctx.curModel, 0, modelType_wanted))
 				return;
 			ctx.curModel = getNext (modelItems, -1, 0, modelType_wanted); 
 			PurchaseMenu.modelTypeStart = modelType_wanted;
 		}
 		else {
-			if(showItem(modelItems, ctx.curModel, 0, 1)) return;
-			if(showItem(modelItems, ctx.curModel, 0, 2)) return;
-			modelType_wanted = 2;
+			if(showItem(modelItems, ctx.curModel, 0, M_HELI)) return;
+			if(showItem(modelItems, ctx.curModel, 0, M_PLANE)) return;
+			modelType_wanted = M_PLANE;
 			ctx.curModel = getNext (modelItems, -1, 0, modelType_wanted); 
 			PurchaseMenu.modelTypeStart = modelType_wanted;
 		}
@@ -1982,7 +1982,7 @@ public class Context : MonoBehaviour{
 		}
 		if (mctx != null) mctx.setMyGameItem(ctx.getModelGameItem(ctx.curModel));
 		float yrot = 90;
-		if(ctx.getModelGameItem(ctx.curModel).getParamNum ("conentType", 0) == 1) yrot = 270;
+		if(ctx.getModelGameItem(ctx.curModel).getParamNum ("conentType", 0) == M_HELI) yrot = 270;
 		ctx.model.transform.localRotation = Quaternion.Euler(0, yrot, 0);   
 		if(ctx.mType == M_HELI) Shadow.shift = 0;
 		if(ctx.mType == M_PLANE) Shadow.shift = 0.07f;
