@@ -21,6 +21,8 @@ public class SceneTests {
 	[Fact]
 	public void nextAndPrevSkipWhatDoesNotShowAndWrap() {
 		Context ctx = Play.start(Play.install());
+		// the store items' images are not in yet (a fast server may have sent them in the first frame)
+		foreach(GameItem it in ctx.modelItems[8..]) it.showState = 2;
 		int ch46 = Play.index(ctx.modelItems, "heli.ch46");
 		Assert.Equal(0, Context.getNext(ctx.modelItems, ch46, 0, Context.M_HELI));
 		Assert.Equal(ch46, Context.getPrev(ctx.modelItems, 0, 0, Context.M_HELI));
